@@ -68,6 +68,7 @@ public partial class Reader : Control
 
 	public void OnProjectCloseRequested()
 	{
+		OnStopButtonClicked();
 	}
 
 	public void StartTimer()
@@ -110,7 +111,7 @@ public partial class Reader : Control
 		// Audio starts before the timer resets so the soundtrack and beat count begin together.
 		audio.Play();
 		StartTimer();
-		Array<int> patternsToPlay = project.GetArrangementPatterns();
+		Array<int> patternsToPlay = new(project.GetArrangementPatterns());
 
 		foreach (int id in patternsToPlay) {
 			Pattern pattern = patternContainer.GetChild<Pattern>(id);

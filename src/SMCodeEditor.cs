@@ -2,7 +2,7 @@ using Godot;
 
 public partial class SMCodeEditor : CodeEdit
 {
-    [Signal] public delegate void ProjectReloadEventHandler();
+    [Signal] public delegate void ProjectReloadEventHandler(string newProject);
     [Export] public SMValidator validator;
     public override void _Ready()
     {   
