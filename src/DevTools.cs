@@ -37,8 +37,10 @@ public partial class DevTools : Control
     {
         if (!enabled) return;
         string text = textBox.Text;
-        // Clearing first leaves only this run's validator messages.
+        // Clearing first leaves only this run's validator messages, and the shared flag starts true,
+        // as ValidateSMProject sets it before its checks.
         validator.ResetDebugOutput();
+        validator.isValid = true;
         switch (action)
         {
             case ValidationType.pointMarker:

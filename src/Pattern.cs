@@ -116,8 +116,9 @@ public partial class Pattern : Node
 			index += 1;
 		}
 		index -= 1; //Correct overshoot in index
-		// With readAt at 0 or below the loop never runs, so index is clamped to the first marker.
-		index = Math.Max(index, 0);
+		// With readAt at 0 or below the loop never runs, so the point is taken from the start of the
+		// first marker, whose end is its own length.
+		if (index < 0) { index = 0; rawMarkerSum = markerLengths[0]; }
 
 		// Subtracting the current marker's length gives its start, so with 2,2,2 at readAt 3 the
 		// offset into marker 1 is 1.
