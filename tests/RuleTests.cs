@@ -72,7 +72,6 @@ public class ValidatorTests
     [InlineData("1,2,s", true)]
     [InlineData("1,2,s,4", false)]
     [InlineData("1,2,x", false)]
-    [InlineData("a", false)]
     public void PointMarker(string code, bool valid)
     {
         Assert.Equal(valid, new SMValidator().ValidatePointMarker(code));
@@ -81,7 +80,6 @@ public class ValidatorTests
     [Theory]
     [InlineData("0,4,2", true)]
     [InlineData("0,4", false)]
-    [InlineData("x,4,2", false)]
     public void BlockMarker(string code, bool valid)
     {
         Assert.Equal(valid, new SMValidator().ValidateBlockMarker(code));

@@ -49,7 +49,6 @@ namespace Godot
         private readonly object _value;
         private Variant(object value) { _value = value; }
 
-        public static implicit operator Variant(bool from) => new Variant(from);
         public static implicit operator Variant(int from) => new Variant(from);
         public static implicit operator Variant(float from) => new Variant(from);
         public static implicit operator Variant(string from) => new Variant(from);
@@ -109,10 +108,12 @@ namespace Godot
 
         public void Set(StringName property, Variant value)
         {
-            MemberInfo member = Find<MemberInfo>(property).FirstOrDefault(m => m is FieldInfo or PropertyInfo)
-                ?? throw new MissingMemberException(GetType().Name, property);
-            if (member is FieldInfo field) field.SetValue(this, value.To(field.FieldType));
-            else ((PropertyInfo)member).SetValue(this, value.To(((PropertyInfo)member).PropertyType));
+            switch (Find<MemberInfo>(property).FirstOrDefault(m => m is FieldInfo or PropertyInfo))
+            {
+                case FieldInfo field: field.SetValue(this, value.To(field.FieldType)); break;
+                case PropertyInfo member: member.SetValue(this, value.To(member.PropertyType)); break;
+                default: throw new MissingMemberException(GetType().Name, property);
+            }
         }
 
         public void Dispose() { Dispose(true); }

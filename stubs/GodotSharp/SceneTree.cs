@@ -143,6 +143,7 @@ namespace Godot
                     ItemList list => " Items: [" + string.Join(", ", list.Items) + "]",
                     TabContainer tabs => " Hidden tabs: " + string.Join(", ", tabs.HiddenTabs.Select(i => tabs.GetChild(i)?.Name)),
                     AudioStreamPlayer player => " Playing: " + player.Playing,
+                    FileDialog dialog => " Visible: " + dialog.Visible,
                     _ => "",
                 };
                 Vector2 position = node is Node2D node2D ? node2D.Position : node is Control control ? control.Position : Vector2.Zero;
