@@ -161,19 +161,19 @@ public partial class GraphController : Node2D
 		switch (interpolationType)
 		{
 			case "l":
-				DrawLine(firstHandle.Position, secondHandle.Position, Color.FromHtml("323232"));
+				DrawLine(firstHandle.Position, secondHandle.Position, Color.FromHtml("323232"), thickness);
 				break;
 			case "h":
 				// The step first runs flat at the earlier handle's height and then vertically to
 				// the later handle.
 				Vector2 break1 = new Vector2(secondHandle.Position.X, firstHandle.Position.Y);
-				DrawLine(firstHandle.Position, break1, Color.FromHtml("323232"));
-				DrawLine(secondHandle.Position, break1, Color.FromHtml("323232"));
+				DrawLine(firstHandle.Position, break1, Color.FromHtml("323232"), thickness);
+				DrawLine(secondHandle.Position, break1, Color.FromHtml("323232"), thickness);
 				break;
 			default:
 				// Any unrecognised interpolation code is drawn in a separate colour so it stands
 				// out.
-				DrawLine(firstHandle.Position, secondHandle.Position, Color.FromHtml("890000"));
+				DrawLine(firstHandle.Position, secondHandle.Position, Color.FromHtml("890000"), thickness);
 				break;
 		}
 	}

@@ -28,7 +28,7 @@ public partial class PatternPlayer : Control
 	
 	private bool CheckForReader()
 	{
-		reader = GetParent<Reader>();
+		reader = GetParent() as Reader;
 		if (reader == null)
 		{
 			GD.PushWarning("Warning: PatternPlayer is not the child of a Reader object. Using fallback timing.");
@@ -43,7 +43,7 @@ public partial class PatternPlayer : Control
 		pattern = p;
 		_useFallbackPattern = false;
 		_nameLabel.Text = pattern.getName();
-		_oscMessage.oscAddress = "syncmap/" + pattern.getName();
+		_oscMessage.oscAddress = "/syncmap/" + pattern.getName();
 	}
 	
 	public override void _Ready()
@@ -68,8 +68,8 @@ public partial class PatternPlayer : Control
 			_nameLabel.Text = "something";
 		}
 
-		// The message is built even in fallback timing and reads the reader's client.
-		_oscMessage = new GodOSCMessage(reader.oscClient);
+		// In fallback timing there is no reader and so no client, so the message stays disabled.
+		_oscMessage = new GodOSCMessage(reader?.oscClient) { enabled = !_useFallbackTiming };
 	}
 
 	public override void _Process(double delta)
@@ -85,8 +85,8 @@ public partial class PatternPlayer : Control
 		else
 		{
 			// Reader beat time is wrapped to the pattern length, so sampling always gets a
-			// position inside the pattern.
-			_playerTime = reader.beatTime%pattern.GetLength();
+			// position inside the pattern; the fallback pattern takes it as it is.
+			_playerTime = _useFallbackPattern ? reader.beatTime : reader.beatTime%pattern.GetLength();
 		}
 		
 		if (_useFallbackPattern)
@@ -103,7 +103,7 @@ public partial class PatternPlayer : Control
 				msg += v.ToString() + " ";
 			}
 			
-			reader.DebugMessage(msg);
+			reader?.DebugMessage(msg);
 			
 			_playerValue = pattern.SampleValue(_playerTime, out _normalisedPlayerTime);
 		}

@@ -18,7 +18,7 @@ public partial class PointMarker : Marker
 			_duration = _Evaluate(localPropertiesArray[1]);
 		}
 		if (localPropertiesArray.Length > 2) {
-			_interpolation = localPropertiesArray[2];
+			_interpolation = localPropertiesArray[2].ToLower(); //The validator takes the letter in either case.
 		}
 	}
 

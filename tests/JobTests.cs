@@ -119,7 +119,7 @@ public class JobTests
             while (receiver.Available > 0)
             {
                 var (address, value) = Session.Receive(receiver);
-                Assert.Equal("syncmap/ramp", address);
+                Assert.Equal("/syncmap/ramp", address);
                 values.Add((float)value);
             }
         Pattern ramp = app.GetNode("SMProject/Patterns").GetChild<Pattern>(0);
@@ -129,6 +129,12 @@ public class JobTests
         var (refused, output) = Session.Run(Open() + "set Application/Editors/Reader/PatternID x\ncall Application/Editors/Reader OnPlayButtonClicked");
         Assert.Contains("No valid pattern ID entered.", output);
         Assert.Empty(Players(refused));
+
+        // A player outside a Reader runs on its own clock; one with no pattern yet waits on the fallback ramp.
+        PatternPlayer Player() => GD.Load<PackedScene>("res://PatternPlayer.tscn").Instantiate<PatternPlayer>();
+        (_, output) = Session.Run("wait 0.1\nshow", a => { a.AddChild(Player()); Reader(a).AddChild(Player()); });
+        Assert.DoesNotContain("Exception", output);
+        Assert.Contains("ValueIndicator (LineDrawer) Lines:", output);
     }
 
     private static string PlayArrangement()

@@ -25,6 +25,7 @@ public class PatternTests
         Assert.Equal(0.625f, Sample(patterns, 0, 5f), 4);
         Assert.Equal(0.25f, Sample(patterns, 0, 6.5f));
         Assert.Equal(0f, Sample(patterns, 0, 8f));
+        Assert.Equal(0.5f, Sample(Patterns("0:p:0,2,L|1"), 0, 1f));
     }
 
     [Fact]
