@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using Godot.Collections;
 
 
-[ScriptPath("res://scripts/Reader/Reader.cs")]
 public partial class Reader : Control
 {
 	int frameCount;
@@ -154,7 +153,7 @@ public partial class Reader : Control
 			_audioPath = basePath + "/" + audioPath;
 
 			GD.Print("Loading audio from path: " + _audioPath);
-			audio.Stream = (AudioStreamWav)AudioStreamWav.LoadFromFile(_audioPath);
+			audio.Stream = AudioStreamWav.LoadFromFile(_audioPath);
 		}
 		ClearPlayers();
 		GD.Print("Project loaded; players cleared.");
