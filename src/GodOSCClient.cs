@@ -34,20 +34,18 @@ public partial class GodOSCClient : Node
   /// <summary>
   /// 指定アドレスに対して、値を一つ送信する
   /// </summary>
-  public void SendFloat(string oscAddress, float args)
+  public void SendFloat(string oscAddress, float value)
   {
     // send_message takes an argument list, so the single value is wrapped as a one-element array.
-    float[] ss = new float[] { args };
-    clientGD.Call("send_message", oscAddress, ss);
+    clientGD.Call("send_message", oscAddress, new float[] { value });
   }
 
   /// <summary>
   /// 指定アドレスに対して、文字列一つ送信する
   /// </summary>
-  public void SendString(string oscAddress, string args)
+  public void SendString(string oscAddress, string value)
   {
     // Wrapped as a one-element array for the same reason as in SendFloat.
-    string[] ss = new string[] { args };
-    clientGD.Call("send_message", oscAddress, ss);
+    clientGD.Call("send_message", oscAddress, new string[] { value });
   }
 }
