@@ -153,7 +153,7 @@ public partial class GraphController : Node2D
 
 	public void DebugMessage(String message)
 	{
-		EmitSignal(SignalName.AddToDebugBuffer, (message + "\n"));
+		EmitSignal(SignalName.AddToDebugBuffer, message + "\n");
 	}
 
 	private void DrawInterpolationLine(PointMarkerHandle firstHandle, PointMarkerHandle secondHandle, String interpolationType, float thickness)

@@ -128,7 +128,7 @@ public partial class Pattern : Node
 		// The last marker needs a successor to interpolate toward, so a zero-valued marker is
 		// appended; that marker is never added as a child.
 		if (index == markers.Count - 1) {
-			markers.Add(new(0.ToString()));
+			markers.Add(new("0"));
 		}
 
 		return markers[index].InterpolateAt(interpolationPoint, markers[index + 1]);
